@@ -10,6 +10,8 @@ public class SOLRARO_Socket
     private Socket socket;  
     public List<byte[]> msgList;
     static SOLRARO_Socket instance;
+    // The driver's address, read at each connect; the host may point it at another machine.
+    public static string ServerAddress = "192.168.1.9";
     //lock
     private object mutex = new object();
 
@@ -48,7 +50,7 @@ public class SOLRARO_Socket
         while (true)
         {
             //连接服务器
-            IPAddress ip = IPAddress.Parse("192.168.1.9");
+            IPAddress ip = IPAddress.Parse(ServerAddress);
             IPEndPoint endPoint = new IPEndPoint(ip, 40303);
             UTILS.Log("begin connect");
             socket.Connect(endPoint);
