@@ -159,12 +159,13 @@ public class ObveRia : MonoBehaviour
 			}
 		}
 		
-		// Starts at -1, so the first Update always reports the loaded level, even before any
-		// connection.
+		// Starts at -1, so the first Update always caches the loaded level. It is reported only
+		// once this Update has seen the connection, so the hello always goes first.
 		if(mCachedLevel != Application.loadedLevel)
 		{
 			mCachedLevel = Application.loadedLevel;
-			_MessageHeartBeat(); //tell the server which level is loaded
+			if(_mConnected)
+				_MessageHeartBeat(); //tell the server which level is loaded
 		}		
 		
 	}
