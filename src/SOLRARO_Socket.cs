@@ -14,6 +14,8 @@ public class SOLRARO_Socket
     public static string ServerAddress = "192.168.1.9";
     //lock
     private object mutex = new object();
+    //Closed()之后不再重连
+    private bool closed;
 
     //加密秘钥
     private byte enCrypt = 0x06;
@@ -47,16 +49,31 @@ public class SOLRARO_Socket
         byte[] buf = new byte[128];
 
         UTILS.Log("开启线程！！");
-        while (true)
+        while (!closed)
         {
             //连接服务器
             IPAddress ip = IPAddress.Parse(ServerAddress);
             IPEndPoint endPoint = new IPEndPoint(ip, 40303);
             UTILS.Log("begin connect");
-            socket.Connect(endPoint);
+            try
+            {
+                //关闭过的socket不能再连接, 每次用新的
+                lock (mutex)
+                {
+                    if (closed)
+                        break;
+                    socket = new Socket(AddressFamily.InterNetwork,SocketType.Stream,ProtocolType.Tcp);
+                }
+                socket.Connect(endPoint);
+            }
+            catch (Exception ex)
+            {
+                UTILS.Log("connection error:"+ex.Message);
+            }
             if (!socket.Connected)
             {
                 UTILS.Log("连接失败");
+                Thread.Sleep(1000);
                 continue;
             }
             UTILS.Log("连接成功");
@@ -164,12 +181,15 @@ public class SOLRARO_Socket
     //关闭socket
     public void Closed()
     {
-        if (socket != null && socket.Connected)
+        lock (mutex)
         {
-            socket.Shutdown(SocketShutdown.Both);
+            closed = true;
+            if (socket != null && socket.Connected)
+            {
+                socket.Shutdown(SocketShutdown.Both);
+            }
             socket.Close();
         }
-        socket = null;
     }
 
     private byte[] ReceiveBody(int nLen)

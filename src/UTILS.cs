@@ -56,8 +56,7 @@ public static class UTILS
     //设置buf String数据
     public static int SetString(byte[] buf, int index, string aStr)
     {
-        Array.Copy(Encoding.UTF8.GetBytes(aStr), 0, buf, index, aStr.Length);
-        return index + aStr.Length;
+        return index + Encoding.UTF8.GetBytes(aStr, 0, aStr.Length, buf, index);
     }
 
     // buf小端到short

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using UnityEngine;
 using Xunit;
@@ -8,32 +9,51 @@ using Xunit;
 // Plays the example game's host with a new agent and the driver stand-in, as a user runs them.
 static class Harness
 {
+	public const string Hello = "1 4 4.7.2f1";
 	static GameObject agent;
 
 	// The example's Menu with a new agent on it, pointed at this machine.
 	public static void NewGame()
 	{
 		SOLRARO_Socket.ServerAddress = "127.0.0.1";
-		Object.Destroy(agent);
+		UnityEngine.Object.Destroy(agent);
 		ExampleGame.LoadLevel("Menu");
 		agent = new GameObject("ObveRia");
 		agent.AddComponent<ObveRia>();
 	}
 
-	// Runs frames until the driver has the agent's next message; null after five seconds.
-	public static string Answer(Driver driver)
+	// A new game and a new driver, once the agent has left the last one, past hello and level info.
+	public static Driver Connect()
+	{
+		Assert.True(RunUntil(() => !SOLRARO_Socket.GetInstance().isConnected()));
+		NewGame();
+		Driver driver = new Driver();
+		Assert.Equal(Hello, Answer(driver));
+		Assert.Equal("17 4 257 {Level=Menu}", Answer(driver));
+		return driver;
+	}
+
+	// Runs frames until done, five seconds at most.
+	public static bool RunUntil(Func<bool> done)
 	{
 		Stopwatch clock = Stopwatch.StartNew();
-		string message;
 		do
 		{
 			Application.RunFrame();
-			if (driver.Received.TryTake(out message, 5))
+			if (done())
 			{
-				return message;
+				return true;
 			}
 		} while (clock.ElapsedMilliseconds < 5000);
-		return null;
+		return false;
+	}
+
+	// The agent's next message to the driver; null when none comes.
+	public static string Answer(Driver driver)
+	{
+		string message = null;
+		RunUntil(() => driver.Received.TryTake(out message, 5));
+		return message;
 	}
 
 	public static string Ask(Driver driver, string commandLine)
