@@ -220,6 +220,13 @@ public class ObveRia : MonoBehaviour
 	}
 	GUIElement GetGUIElement(Vector2 uvpos)
 	{
+		foreach (GUIElement element in UnityEngine.Object.FindObjectsOfType(typeof(GUIElement)) as GUIElement[])
+		{
+			if (element.HitTest(uvpos))
+			{
+				return element;
+			}
+		}
 		return null;
 	}
 	//================================
@@ -273,7 +280,8 @@ public class ObveRia : MonoBehaviour
 			short	msgid = UTILS.GetShort_C( msgbody,offset);offset+=2;
 			string sWatchPath = new string( System.Text.Encoding.UTF8.GetChars(msgbody, offset, msgbody.Length-offset) );
 			UTILS.Log(string.Format( "msgid:{0},ory:{1}", msgid, sWatchPath ));
-			mWatchOneMessage( msgid, sWatchPath );
+			// The same one-shot watch as MsgWatchNode.
+			_mWatchOneNode( msgid, sWatchPath );
 			break;
 		}
 		case MsgWatchNode:
@@ -305,6 +313,7 @@ public class ObveRia : MonoBehaviour
 		{
 			byte	debugflag = msgbody[offset];
 			UTILS.Log( string.Format( "DebugFlag:{0}", debugflag ) );
+			bTest = debugflag != 0;
 			break;
 		}
 		case MsgClickNode:
@@ -562,7 +571,8 @@ public class ObveRia : MonoBehaviour
 			order = (uint)tagPathCount.Count;
 			// The order is the dictionary size at first sight, so ids depend on every name ever
 			// seen, not just the current siblings; names are never removed.
-			tagPathCount.Add(name, order << 16);
+			// This first sighting counts as one, so the next sibling of the name gets index 1.
+			tagPathCount.Add(name, (order << 16) + 1u);
 		}
 		if (index > 0u)
 		{
@@ -783,8 +793,9 @@ public class ObveRia : MonoBehaviour
 			posstr = paramList[2];
 			if(posstr.Length >0)
 			{
-				// Throws on a non-numeric index, which stops this tick's pass.
-				instanceidx =  int.Parse( posstr );
+				// A non-numeric index never matches.
+				if( !int.TryParse( posstr, out instanceidx ) )
+					continue;
 			}
 			msgid = (short)taglist[key[i]];
 			
