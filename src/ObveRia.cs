@@ -1201,7 +1201,9 @@ public class ObveRia : MonoBehaviour
 		byte forceflag = 1;
 		string ret = "{Level=" + Application.loadedLevelName + "}";
 		
-		if (sNodePath.Trim() == string.Empty || sNodePath.Trim().Equals("AllLevels"))
+		// A path with no name whose Level is AllLevels, such as {Level=AllLevels}, lists them all too.
+		if (sNodePath.Trim() == string.Empty || sNodePath.Trim().Equals("AllLevels")
+			|| (_mGetNodeParam(sNodePath, "Level").Equals("AllLevels") && _mGetNodeParam(sNodePath, "name") == string.Empty))
 		{
 			UnityEngine.Object[] Allobj = UnityEngine.Object.FindSceneObjectsOfType(typeof(GameObject));
 			int i=0;

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -19,8 +18,7 @@ public class ConnectionTests
 	public void ConnectsWhenTheDriverStartsAfterTheGame()
 	{
 		Harness.NewGame();
-		Stopwatch clock = Stopwatch.StartNew();
-		Harness.RunUntil(() => clock.ElapsedMilliseconds > 1500);
+		Harness.RunFor(1500);
 		using (Driver driver = new Driver())
 		{
 			Assert.Equal(Harness.Hello, Harness.Answer(driver));

@@ -48,12 +48,30 @@ static class Harness
 		return false;
 	}
 
+	public static void RunFor(int milliseconds)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		RunUntil(() => clock.ElapsedMilliseconds >= milliseconds);
+	}
+
 	// The agent's next message to the driver; null when none comes.
 	public static string Answer(Driver driver)
 	{
 		string message = null;
 		RunUntil(() => driver.Received.TryTake(out message, 5));
 		return message;
+	}
+
+	// The agent's next messages, in ordinal order, for those whose order is not set.
+	public static string[] Answers(Driver driver, int count)
+	{
+		string[] messages = new string[count];
+		for (int i = 0; i < count; i++)
+		{
+			messages[i] = Answer(driver);
+		}
+		Array.Sort(messages, StringComparer.Ordinal);
+		return messages;
 	}
 
 	public static string Ask(Driver driver, string commandLine)
