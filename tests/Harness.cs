@@ -28,8 +28,16 @@ static class Harness
 		Assert.True(RunUntil(() => !SOLRARO_Socket.GetInstance().isConnected()));
 		NewGame();
 		Driver driver = new Driver();
-		Assert.Equal(Hello, Answer(driver));
-		Assert.Equal("17 4 257 {Level=Menu}", Answer(driver));
+		try
+		{
+			Assert.Equal(Hello, Answer(driver));
+			Assert.Equal("17 4 257 {Level=Menu}", Answer(driver));
+		}
+		catch
+		{
+			driver.Dispose();
+			throw;
+		}
 		return driver;
 	}
 
