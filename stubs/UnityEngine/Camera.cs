@@ -86,14 +86,11 @@ namespace UnityEngine
 		}
 	}
 
-	public class Collider : Component
+	public abstract class Collider : Component
 	{
 		public bool enabled = true;
 
-		public virtual Bounds bounds
-		{
-			get { return new Bounds(transform.position, Vector3.zero); }
-		}
+		public abstract Bounds bounds { get; }
 	}
 
 	public class BoxCollider : Collider
