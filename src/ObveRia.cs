@@ -1310,7 +1310,8 @@ public class ObveRia : MonoBehaviour
 			return 0;
 		}
 		node = _mFindGameObject(nodename, nodetag, nodeidx);
-		if (node != null)
+		// A node with no collider can't be hit by a click, so it answers as not found.
+		if (node != null && node.collider != null)
 		{
 			ncamera = _mGetNearestCamera(node);
 			if (ncamera)

@@ -42,6 +42,7 @@ public class JobTests
 			Assert.Equal("11 3 1 464 240 1 1", Harness.Ask(driver, "10 3 {Level=Menu,name=开始}"));
 			Assert.Equal("11 4 1 200 228 1 1", Harness.Ask(driver, "10 4 {Level=Menu,name=Button,index=1,X=0.75,Y=0.75}"));
 			Assert.Equal("11 5 0 0 0 0 0", Harness.Ask(driver, "10 5 {Level=Menu,name=Ghost}"));
+			Assert.Equal("11 7 0 0 0 0 0", Harness.Ask(driver, "10 7 {Level=Menu,name=Logo}"));
 			// Another level: no answer.
 			driver.Send("10 6 {Level=Game,name=Player}");
 			Assert.StartsWith("31 1 RecvFrameRate:", Harness.Ask(driver, "31 1"));
