@@ -101,7 +101,7 @@ public class ObveRia : MonoBehaviour
 		//connect and clear 
 		_CheckEventor();
 		
-		_HaldlerOneMessage();
+		_HandleOneMessage();
 		
 		_CalculateFPS();
 
@@ -124,7 +124,7 @@ public class ObveRia : MonoBehaviour
 	/// <summary>
 	/// Handles at most one server message per frame, so a backlog drains one message per Update.
 	/// </summary>
-	void _HaldlerOneMessage()
+	void _HandleOneMessage()
 	{
 		
 		//get message from server
@@ -154,7 +154,7 @@ public class ObveRia : MonoBehaviour
 				
 				if( mCachedLevel != -1 )
 				{
-					_MessageHeartBeat(); //tell the server which level is loaded
+					_MessageSendLevelInfo(); //tell the server which level is loaded
 				}
 			}
 		}
@@ -165,7 +165,7 @@ public class ObveRia : MonoBehaviour
 		{
 			mCachedLevel = Application.loadedLevel;
 			if(_mConnected)
-				_MessageHeartBeat(); //tell the server which level is loaded
+				_MessageSendLevelInfo(); //tell the server which level is loaded
 		}		
 		
 	}
@@ -180,7 +180,7 @@ public class ObveRia : MonoBehaviour
 	/// first physics hit of the first camera whose pixel rect holds the point, or null with zero
 	/// outputs when nothing is hit.
 	/// </summary>
-	GameObject GetTopRootNode(Vector2 pos, out Vector3 hit, out Camera camPtr)
+	GameObject GetTopHitNode(Vector2 pos, out Vector3 hit, out Camera camPtr)
 	{
 		Camera[] cameras = Camera.allCameras;
 		UTILS.Log("Camera Number: " + cameras.Length);
@@ -297,8 +297,7 @@ public class ObveRia : MonoBehaviour
 			short	msgid = UTILS.GetShort_C( msgbody,offset);offset+=2;
 			string sWatchPath = new string( System.Text.Encoding.UTF8.GetChars( msgbody, offset, msgbody.Length-offset ) );
 			UTILS.Log( string.Format( "msgid:{0},ory:{1}", msgid, sWatchPath ) );
-			// Despite the helper's name, this command removes a watch.
-			_mWatchOneNodeByTag( msgid, sWatchPath );
+			_mUnwatchOneNode( msgid, sWatchPath );
 			break;
 		}
 		case MsgQueryInfo:
@@ -351,26 +350,26 @@ public class ObveRia : MonoBehaviour
 		}
 
 	}
-	void _mHelloMessage(short msgid, byte msgtype, string data)
+	void _mHelloMessage(short cmd, byte msgtype, string data)
 	{
 		byte[] 	buff = mCachedBuffer;
 		int offset = _mHeadLen;
 		
-		offset = UTILS.SetShort_C(buff,offset, msgid); 
+		offset = UTILS.SetShort_C(buff,offset, cmd); 
 		offset = UTILS.SetByte(buff,offset, msgtype); 
 		offset = UTILS.SetString(buff,offset, data);
 		// Writes the body length, which excludes the 6-byte header, at offset 2 of the header.
 		UTILS.SetLong_C(buff, 2, offset-_mHeadLen ); 
 		mJFSocket.SendMessage(buff,offset);
 	}
-    void _mHelloMessage(short msgid, byte msgtype, short floatVersion, string data)
+    void _mHelloMessage(short cmd, byte msgtype, short version, string data)
     {
         byte[] buff = mCachedBuffer;
         int offset = _mHeadLen;
 
-        offset = UTILS.SetShort_C(buff, offset, msgid);
+        offset = UTILS.SetShort_C(buff, offset, cmd);
         offset = UTILS.SetByte(buff, offset, msgtype);
-        offset = UTILS.SetShort_C(buff, offset, floatVersion);
+        offset = UTILS.SetShort_C(buff, offset, version);
         offset = UTILS.SetString(buff, offset, data);
         UTILS.SetLong_C(buff, 2, offset - _mHeadLen);
         mJFSocket.SendMessage(buff, offset);
@@ -381,7 +380,7 @@ public class ObveRia : MonoBehaviour
         _mHelloMessage(MsgHello, (byte)4, Application.unityVersion);
 	}
 
-	void _MessageHeartBeat()
+	void _MessageSendLevelInfo()
 	{
 		string tmpString = "{Level=" + Application.loadedLevelName + "}";
 		UTILS.Log("Send Hi To The Client..." + tmpString);
@@ -459,14 +458,14 @@ public class ObveRia : MonoBehaviour
 			}
 		}
 		
-		int length = _MessageHistoryReturn(buff, MsgWatchNodeReturn, msgid, forceflag, sRetValue);
+		int length = _MessageWatchReturn(buff, MsgWatchNodeReturn, msgid, forceflag, sRetValue);
 		mJFSocket.SendMessage(buff,length);
 	}
 	/// <summary>
 	/// Removes a watch added by _mWatchOneNode. The key must be built the same way, name#tag#index,
 	/// or removal fails.
 	/// </summary>
-	void _mWatchOneNodeByTag( short msgid, string sNodePath)
+	void _mUnwatchOneNode( short msgid, string sNodePath)
 	{
 		Dictionary<string, long> taglist;
 		string nodecon;
@@ -507,7 +506,7 @@ public class ObveRia : MonoBehaviour
 			UTILS.Log(string.Format("Request to remove path from not exist level:{0}", nodecon));
 			sRetValue = "[Failed!UnwatchNode::Level not exist,can not remove!]";
 		}
-		int length = _MessageHistoryReturn(buff, MsgUnwatchNodeReturn, msgid, forceflag, sRetValue);
+		int length = _MessageWatchReturn(buff, MsgUnwatchNodeReturn, msgid, forceflag, sRetValue);
 		mJFSocket.SendMessage(buff,length);
 		
 	}
@@ -741,14 +740,14 @@ public class ObveRia : MonoBehaviour
 			{
 				// Fills reparselist with msgid to match text for watches found this tick, tagging
 				// those entries with WatchListResentMark.
-				_paserOwnerTagToRealInstance(ref taglist, ref reparselist);
+				_parseOwnerTagToRealInstance(ref taglist, ref reparselist);
 				if(reparselist.Count>0)
 				{
 					foreach(KeyValuePair<Int16,string>  kvpair in reparselist)
 					{
 						// One triggered message is sent per msgid; several matching watches
 						// sharing a msgid are joined into one text.
-						_mReserveOneMessage(kvpair.Key,kvpair.Value);
+						_mSendWatchTriggered(kvpair.Key,kvpair.Value);
 					}
 					
 					List<string> key = new List<string>(taglist.Keys);
@@ -769,7 +768,7 @@ public class ObveRia : MonoBehaviour
 	/// n-th object whose name and tag match ("*" or empty matches any tag) is taken, with the
 	/// objects fetched once per call.
 	/// </summary>
-	void _paserOwnerTagToRealInstance(ref Dictionary<string, long> taglist, ref Dictionary<Int16,string> FailedOwnerList)
+	void _parseOwnerTagToRealInstance(ref Dictionary<string, long> taglist, ref Dictionary<Int16,string> FailedOwnerList)
 	{
 		if(taglist.Count==0)
 		{
@@ -864,7 +863,7 @@ public class ObveRia : MonoBehaviour
 			}
 		}
 	}
-	void _mReserveOneMessage(short msgid, string sNodePath)
+	void _mSendWatchTriggered(short msgid, string sNodePath)
 	{
 		byte[] 	buff = mCachedBuffer;
 		int offset = _mHeadLen;
@@ -879,11 +878,11 @@ public class ObveRia : MonoBehaviour
 	}
 	
 	/////////////////////////////////////IO API///////////////////////////////////////
-	int _MessageHistoryReturn(byte[] buff, short msgid, short msgtype, byte forceflag, string data)
+	int _MessageWatchReturn(byte[] buff, short cmd, short msgid, byte forceflag, string data)
     {
         int offset = _mHeadLen;
+        offset = UTILS.SetShort_C(buff, offset, cmd);
         offset = UTILS.SetShort_C(buff, offset, msgid);
-        offset = UTILS.SetShort_C(buff, offset, msgtype);
         offset = UTILS.SetByte(buff, offset, forceflag);
         offset = UTILS.SetString(buff, offset, data);
         UTILS.SetLong_C(buff, 2, offset - _mHeadLen);
@@ -912,7 +911,7 @@ public class ObveRia : MonoBehaviour
 		// The server sends y from the top; this flips it to Unity's bottom-up screen y.
 		Vector2 	screenpos= new Vector2((float)xs,(float)(Screen.height-ys));
 		
-		GameObject objRoot = GetTopRootNode(screenpos,out hit,out cam);
+		GameObject objRoot = GetTopHitNode(screenpos,out hit,out cam);
 		string 	ret = string.Empty;	
 		if(objRoot!=null)
 		{
