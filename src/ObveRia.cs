@@ -32,7 +32,7 @@ public class ObveRia : MonoBehaviour
 	/// removes every entry carrying it, so each watch fires at most once. It sits above the 16-bit
 	/// message id kept in the low bits.
 	/// </summary>
-	const long WatchListResentMark = 0x10000L;
+	const long WatchTriggeredMark = 0x10000L;
 	/// <summary>
 	/// Low 16 bits of a tagPathCount value count how many times a name has been seen among the
 	/// current siblings.
@@ -52,7 +52,7 @@ public class ObveRia : MonoBehaviour
 	int						_mHeadLen = 6;
 	short					gVersion = 0x101;
 
-	Dictionary<string, Dictionary<string, long>> mUIList = new Dictionary<string, Dictionary<string, long>>();
+	Dictionary<string, Dictionary<string, long>> mWatchList = new Dictionary<string, Dictionary<string, long>>();
 	/// <summary>
 	/// One 128 KB buffer is shared by every sender. Each message is built and sent before the next
 	/// is built, so this relies on all sends happening on the main thread in sequence.
@@ -382,12 +382,12 @@ public class ObveRia : MonoBehaviour
 
 	void _MessageSendLevelInfo()
 	{
-		string tmpString = "{Level=" + Application.loadedLevelName + "}";
-		UTILS.Log("Send Hi To The Client..." + tmpString);
+		string levelInfo = "{Level=" + Application.loadedLevelName + "}";
+		UTILS.Log("Send Hi To The Client..." + levelInfo);
 		
 		// gVersion is sent as a short between the type byte and the text, in the overload that
 		// carries it.
-		_mHelloMessage(MsgLevelInfo, (byte)4, gVersion , tmpString);
+		_mHelloMessage(MsgLevelInfo, (byte)4, gVersion , levelInfo);
 	}
 	
 	void MessageClickScreenObjectPath(short xs,short ys,string objInfo)
@@ -416,7 +416,7 @@ public class ObveRia : MonoBehaviour
 		string nodetag;
 		string sRetValue;
 		byte[] 	buff = mCachedBuffer;
-		byte 	forceflag = 0;
+		byte 	successflag = 0;
 		
 		UTILS.Log(string.Format("WatchNode( string path = {0} )" , sNodePath) );
 		
@@ -434,14 +434,14 @@ public class ObveRia : MonoBehaviour
 		else
 		{
 			//get the list of the owner
-			if (mUIList.ContainsKey(nodecon) )
+			if (mWatchList.ContainsKey(nodecon) )
 			{
-				taglist = mUIList[nodecon];
+				taglist = mWatchList[nodecon];
 			}
 			else
 			{
 				taglist = new Dictionary<string, long>();
-				mUIList[nodecon] = taglist;
+				mWatchList[nodecon] = taglist;
 			}
 			//duplicated path to the same owner is not accept
 			string sNodeDataPart = nodename + "#" + nodetag + "#" + nodeidx;
@@ -453,12 +453,12 @@ public class ObveRia : MonoBehaviour
 			else
 			{
 				taglist[sNodeDataPart] = (long)msgid;
-				forceflag = 1;
+				successflag = 1;
 				sRetValue ="[Success]";
 			}
 		}
 		
-		int length = _MessageWatchReturn(buff, MsgWatchNodeReturn, msgid, forceflag, sRetValue);
+		int length = _MessageWatchReturn(buff, MsgWatchNodeReturn, msgid, successflag, sRetValue);
 		mJFSocket.SendMessage(buff,length);
 	}
 	/// <summary>
@@ -472,7 +472,7 @@ public class ObveRia : MonoBehaviour
 		string nodetag;
 		string sRetValue;
 		byte[] 	buff = mCachedBuffer;
-		byte 	forceflag = 0;
+		byte 	successflag = 0;
 		UTILS.Log(string.Format("UnwatchNode( string path = {0} )" , sNodePath) );
 		
 		string[] arrList =_mParseNodePath(sNodePath);
@@ -485,15 +485,15 @@ public class ObveRia : MonoBehaviour
 			UTILS.Log(string.Format("Can not use a empty as path ! data: '{0}'",sNodePath ));
 			sRetValue = "[Failed!UnwatchNode::Empty Not Accepted.]";
 		}
-		else if (mUIList.ContainsKey(nodecon) )
+		else if (mWatchList.ContainsKey(nodecon) )
 		{
-			taglist = mUIList[nodecon];
+			taglist = mWatchList[nodecon];
 			string sNodeDataPart = nodename + "#" + nodetag + "#" + nodeidx;
 			if (taglist.ContainsKey(sNodeDataPart) )
 			{
 				taglist.Remove(sNodeDataPart);
 				sRetValue = "[Success]";
-				forceflag = 1;
+				successflag = 1;
 			}
 			else
 			{
@@ -506,7 +506,7 @@ public class ObveRia : MonoBehaviour
 			UTILS.Log(string.Format("Request to remove path from not exist level:{0}", nodecon));
 			sRetValue = "[Failed!UnwatchNode::Level not exist,can not remove!]";
 		}
-		int length = _MessageWatchReturn(buff, MsgUnwatchNodeReturn, msgid, forceflag, sRetValue);
+		int length = _MessageWatchReturn(buff, MsgUnwatchNodeReturn, msgid, successflag, sRetValue);
 		mJFSocket.SendMessage(buff,length);
 		
 	}
@@ -705,14 +705,14 @@ public class ObveRia : MonoBehaviour
 	}
 	void _mWatchGameObjectInfo(ref string ret)
 	{
-		GameObject[] RootObjectList = UnityEngine.Object.FindSceneObjectsOfType(typeof(GameObject)) as GameObject[];
-		ret = string.Format("Total Object:{0}" , RootObjectList.Length);
+		GameObject[] SceneObjectList = UnityEngine.Object.FindSceneObjectsOfType(typeof(GameObject)) as GameObject[];
+		ret = string.Format("Total Object:{0}" , SceneObjectList.Length);
 		ret = ret + "\n";
 		int activeCount = 0;
 		int inactiveCount = 0;
-		for(int i=0; i<RootObjectList.Length; i++)
+		for(int i=0; i<SceneObjectList.Length; i++)
 		{
-			GameObject obj = RootObjectList[i];
+			GameObject obj = SceneObjectList[i];
 			if (obj.activeInHierarchy)
 			{
 				activeCount++;
@@ -731,19 +731,19 @@ public class ObveRia : MonoBehaviour
 	}
 	void _PushWatchList(string current)
 	{
-		if (mUIList.ContainsKey(current))
+		if (mWatchList.ContainsKey(current))
 		{
 			Dictionary<string, long> taglist;
-			Dictionary<Int16,string> reparselist= new Dictionary<Int16,string>();
-			taglist = mUIList[current];
+			Dictionary<Int16,string> triggeredList= new Dictionary<Int16,string>();
+			taglist = mWatchList[current];
 			if( taglist.Count >0)
 			{
-				// Fills reparselist with msgid to match text for watches found this tick, tagging
-				// those entries with WatchListResentMark.
-				_parseOwnerTagToRealInstance(ref taglist, ref reparselist);
-				if(reparselist.Count>0)
+				// Fills triggeredList with msgid to match text for watches found this tick, tagging
+				// those entries with WatchTriggeredMark.
+				_parseOwnerTagToRealInstance(ref taglist, ref triggeredList);
+				if(triggeredList.Count>0)
 				{
-					foreach(KeyValuePair<Int16,string>  kvpair in reparselist)
+					foreach(KeyValuePair<Int16,string>  kvpair in triggeredList)
 					{
 						// One triggered message is sent per msgid; several matching watches
 						// sharing a msgid are joined into one text.
@@ -754,7 +754,7 @@ public class ObveRia : MonoBehaviour
 					
 					for (int i=0; i<key.Count;i++)
 					{
-						if ((taglist[key[i]] & WatchListResentMark )!=0 )
+						if ((taglist[key[i]] & WatchTriggeredMark )!=0 )
 						{
 							taglist.Remove(key[i]);
 						}
@@ -768,7 +768,7 @@ public class ObveRia : MonoBehaviour
 	/// n-th object whose name and tag match ("*" or empty matches any tag) is taken, with the
 	/// objects fetched once per call.
 	/// </summary>
-	void _parseOwnerTagToRealInstance(ref Dictionary<string, long> taglist, ref Dictionary<Int16,string> FailedOwnerList)
+	void _parseOwnerTagToRealInstance(ref Dictionary<string, long> taglist, ref Dictionary<Int16,string> triggeredList)
 	{
 		if(taglist.Count==0)
 		{
@@ -780,7 +780,7 @@ public class ObveRia : MonoBehaviour
 		string posstr;
 		string posstr2;
 		short msgid;
-		GameObject[] 	RootObjectList =null;
+		GameObject[] 	SceneObjectList =null;
 		char[] container_splitMark = {'#'};
 		List<string> key = new List<string>(taglist.Keys);
 		for (int i=0; i<key.Count;i++ )
@@ -803,17 +803,17 @@ public class ObveRia : MonoBehaviour
 				GameObject objOne = GameObject.Find(nodename);
 				if(objOne!=null)
 				{
-					taglist[key[i]] = taglist[key[i]] | WatchListResentMark;
+					taglist[key[i]] = taglist[key[i]] | WatchTriggeredMark;
 					UTILS.Log("Instance Matched To Run!");
 					posstr2 = instanceidx == -1 ? string.Empty : ",index=" + instanceidx;
-					if (FailedOwnerList.ContainsKey(msgid))
+					if (triggeredList.ContainsKey(msgid))
 					{
 						UTILS.Log("Append to triggered message!");
-						FailedOwnerList[msgid] = FailedOwnerList[msgid] + "{tag=" + nodetag + ",name=" + objOne.name + posstr2 + "}";
+						triggeredList[msgid] = triggeredList[msgid] + "{tag=" + nodetag + ",name=" + objOne.name + posstr2 + "}";
 					}
 					else
 					{
-						FailedOwnerList[msgid] = "{Level=" + Application.loadedLevelName + ",tag=" + nodetag + ",name=" + objOne.name + posstr2 + "}";
+						triggeredList[msgid] = "{Level=" + Application.loadedLevelName + ",tag=" + nodetag + ",name=" + objOne.name + posstr2 + "}";
 						UTILS.Log(string.Format("Triggered watch path:{0}", key[i]));
 					}
 				}
@@ -821,20 +821,20 @@ public class ObveRia : MonoBehaviour
 			else
 			{
 				///get all the rootObject in current live level
-				if(RootObjectList==null)
+				if(SceneObjectList==null)
 				{
-					RootObjectList = UnityEngine.Object.FindObjectsOfType(typeof(GameObject)) as GameObject[];
+					SceneObjectList = UnityEngine.Object.FindObjectsOfType(typeof(GameObject)) as GameObject[];
 				}
 				int nCurInstance = -1;
-				for (int  j=0; j<RootObjectList.Length; j++)
+				for (int  j=0; j<SceneObjectList.Length; j++)
 				{
-					GameObject objRoot = RootObjectList[j];
+					GameObject objNode = SceneObjectList[j];
 					//demand path empty or exactly same
 					bool nodetag_conflag = (nodetag.Length>0 && !nodetag.Equals("*") );
 
-					if( objRoot.name.Equals(nodename) )
+					if( objNode.name.Equals(nodename) )
 					{
-						if(!nodetag_conflag || nodetag.Equals( objRoot.tag ))
+						if(!nodetag_conflag || nodetag.Equals( objNode.tag ))
 						{
 							nCurInstance++;
 							// Skips earlier matches until the requested zero-based instance is
@@ -843,17 +843,17 @@ public class ObveRia : MonoBehaviour
 							{
 								continue;
 							}
-							taglist[key[i]] = taglist[key[i]] | WatchListResentMark;
+							taglist[key[i]] = taglist[key[i]] | WatchTriggeredMark;
 							UTILS.Log("Instance Matched To Run!");
 							posstr2 = instanceidx == -1 ? string.Empty : ",index=" + instanceidx;
-							if (FailedOwnerList.ContainsKey(msgid))
+							if (triggeredList.ContainsKey(msgid))
 							{
 								UTILS.Log("Append to triggered message!");
-								FailedOwnerList[msgid] = FailedOwnerList[msgid] + "{tag=" + nodetag + ",name=" + objRoot.name + posstr2 + "}";
+								triggeredList[msgid] = triggeredList[msgid] + "{tag=" + nodetag + ",name=" + objNode.name + posstr2 + "}";
 							}
 							else
 							{
-								FailedOwnerList[msgid] = "{Level=" + Application.loadedLevelName + ",tag=" + nodetag + ",name=" + objRoot.name + posstr2 + "}";
+								triggeredList[msgid] = "{Level=" + Application.loadedLevelName + ",tag=" + nodetag + ",name=" + objNode.name + posstr2 + "}";
 							}
 							break;
 						}
@@ -878,12 +878,12 @@ public class ObveRia : MonoBehaviour
 	}
 	
 	/////////////////////////////////////IO API///////////////////////////////////////
-	int _MessageWatchReturn(byte[] buff, short cmd, short msgid, byte forceflag, string data)
+	int _MessageWatchReturn(byte[] buff, short cmd, short msgid, byte successflag, string data)
     {
         int offset = _mHeadLen;
         offset = UTILS.SetShort_C(buff, offset, cmd);
         offset = UTILS.SetShort_C(buff, offset, msgid);
-        offset = UTILS.SetByte(buff, offset, forceflag);
+        offset = UTILS.SetByte(buff, offset, successflag);
         offset = UTILS.SetString(buff, offset, data);
         UTILS.SetLong_C(buff, 2, offset - _mHeadLen);
         return offset;
@@ -911,13 +911,13 @@ public class ObveRia : MonoBehaviour
 		// The server sends y from the top; this flips it to Unity's bottom-up screen y.
 		Vector2 	screenpos= new Vector2((float)xs,(float)(Screen.height-ys));
 		
-		GameObject objRoot = GetTopHitNode(screenpos,out hit,out cam);
+		GameObject objNode = GetTopHitNode(screenpos,out hit,out cam);
 		string 	ret = string.Empty;	
-		if(objRoot!=null)
+		if(objNode!=null)
 		{
 			UTILS.Log("Hit Obj Found!");
 			
-			ret= _getNodeStringExtendPos( objRoot,screenpos,hit,cam );
+			ret= _getNodeStringExtendPos( objNode,screenpos,hit,cam );
 	      	MessageClickScreenObjectPath(xs, ys, ret);
 		}
 		else
@@ -1197,7 +1197,7 @@ public class ObveRia : MonoBehaviour
 	int _MessageDisplayUIDetails(byte[] buff, short msgid, string sNodePath)
 	{
 		int offset;
-		byte forceflag = 1;
+		byte successflag = 1;
 		string ret = "{Level=" + Application.loadedLevelName + "}";
 		
 		// A path with no name whose Level is AllLevels, such as {Level=AllLevels}, lists them all too.
@@ -1235,7 +1235,7 @@ public class ObveRia : MonoBehaviour
 			{
 				UTILS.Log( "[Visual Objects are not match the current loaded level!]" , Application.loadedLevelName , level  );
 				ret =  "[Visual Objects are not match the current loaded level:" + sNodePath + "]";
-				forceflag = 0;
+				successflag = 0;
 			}
 			else 
 			{
@@ -1248,7 +1248,7 @@ public class ObveRia : MonoBehaviour
 				else
 				{
 					ret = "[GameObject not found:" + sNodePath + "]";
-					forceflag = 0;
+					successflag = 0;
 				}
 			}
 		}
@@ -1256,7 +1256,7 @@ public class ObveRia : MonoBehaviour
 		offset = _mHeadLen;
 		offset = UTILS.SetShort_C(buff, offset, MsgWatchSelfReturn);
 		offset = UTILS.SetShort_C(buff, offset, msgid);
-		offset = UTILS.SetByte(buff, offset, forceflag);
+		offset = UTILS.SetByte(buff, offset, successflag);
 		offset = UTILS.SetString(buff, offset, ret);
 		UTILS.SetLong_C(buff, 2, offset - _mHeadLen);
 		return offset;

@@ -18,7 +18,7 @@ public class SOLRARO_Socket
     private bool closed;
 
     //加密秘钥
-    private byte enCrypt = 0x06;
+    private byte cryptKey = 0x06;
 
     public SOLRARO_Socket() 
     {
@@ -122,7 +122,7 @@ public class SOLRARO_Socket
                                 // 解密
                                 for (int i = 0; i < iRecv; i++)
                                 {
-                                    bytes[i] ^= enCrypt;
+                                    bytes[i] ^= cryptKey;
                                 }
                                 //锁加入的队列， Add(bytes)
                                 lock (mutex)
@@ -155,7 +155,7 @@ public class SOLRARO_Socket
         int pos = 6;
         for (int i = 0; i < len - pos; i++)
         {
-            buf[i + pos] ^= enCrypt;
+            buf[i + pos] ^= cryptKey;
         }
 
         try
