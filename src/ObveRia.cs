@@ -115,7 +115,7 @@ public class ObveRia : MonoBehaviour
 		// about 60.3.
 		if(FrameTime > 0.1)
 		{
-			fps = (float)((double)Frame / (double)FrameTime);
+			fps = (float)((double)Frame / FrameTime);
 			Frame = 0;
 			FrameTime =0f;
 		}
@@ -197,7 +197,7 @@ public class ObveRia : MonoBehaviour
 			Camera cam = cameras[c];
 			UTILS.Log("list camera sorted,  name: " + cam.name + "   depth " + cam.depth );
 			// pos is expected in Unity screen space, with y measured from the bottom.
-			Vector3 _ScreenPos= new Vector3( (float)pos.x,(float)pos.y, 0);
+			Vector3 _ScreenPos= new Vector3( pos.x,pos.y, 0);
 			if(cam.pixelRect.Contains(_ScreenPos))
 			{
 				Ray ray = cam.ScreenPointToRay(_ScreenPos);
@@ -377,7 +377,7 @@ public class ObveRia : MonoBehaviour
 	void _MessageSendHello()
 	{
         UTILS.Log("Hello Signal: " + Application.unityVersion);
-        _mHelloMessage(MsgHello, (byte)4, Application.unityVersion);
+        _mHelloMessage(MsgHello, 4, Application.unityVersion);
 	}
 
 	void _MessageSendLevelInfo()
@@ -387,7 +387,7 @@ public class ObveRia : MonoBehaviour
 		
 		// gVersion is sent as a short between the type byte and the text, in the overload that
 		// carries it.
-		_mHelloMessage(MsgLevelInfo, (byte)4, gVersion , levelInfo);
+		_mHelloMessage(MsgLevelInfo, 4, gVersion , levelInfo);
 	}
 	
 	void MessageClickScreenObjectPath(short xs,short ys,string objInfo)
@@ -396,7 +396,7 @@ public class ObveRia : MonoBehaviour
 		int offset = _mHeadLen;
 		
 		offset = UTILS.SetShort_C(buff,offset, MsgClickScreenObjectPath); 
-		offset = UTILS.SetByte(buff,offset, (byte)4); 
+		offset = UTILS.SetByte(buff,offset, 4); 
 		offset = UTILS.SetShort_C(buff,offset, xs); 
 		offset = UTILS.SetShort_C(buff,offset, ys); 
 		offset = UTILS.SetString(buff,offset, objInfo);
@@ -452,7 +452,7 @@ public class ObveRia : MonoBehaviour
 			}
 			else
 			{
-				taglist[sNodeDataPart] = (long)msgid;
+				taglist[sNodeDataPart] = msgid;
 				successflag = 1;
 				sRetValue ="[Success]";
 			}
@@ -631,12 +631,12 @@ public class ObveRia : MonoBehaviour
 		Bounds collider_bound = node.collider.bounds;
 		Vector3 cameraMaxPos = ncamera.WorldToScreenPoint(collider_bound.max);
 		Vector3 cameraMinPos = ncamera.WorldToScreenPoint(collider_bound.min);
-		left = (int)Math.Round((double)cameraMinPos.x, MidpointRounding.AwayFromZero);
+		left = (int)Math.Round(cameraMinPos.x, MidpointRounding.AwayFromZero);
 		// Screen y is flipped to a top-left origin: top comes from the max corner, bottom from the
 		// min corner.
-		top = (int)Math.Round((double)(Screen.height - cameraMaxPos.y), MidpointRounding.AwayFromZero);
-		right = (int)Math.Round((double)cameraMaxPos.x, MidpointRounding.AwayFromZero);
-		bottom = (int)Math.Round((double)(Screen.height - cameraMinPos.y), MidpointRounding.AwayFromZero);
+		top = (int)Math.Round(Screen.height - cameraMaxPos.y, MidpointRounding.AwayFromZero);
+		right = (int)Math.Round(cameraMaxPos.x, MidpointRounding.AwayFromZero);
+		bottom = (int)Math.Round(Screen.height - cameraMinPos.y, MidpointRounding.AwayFromZero);
 	}
 	/// <summary>
 	/// Emits {depth,id,rect,child ids...} for a node, then recurses. Counters are reset per node so
@@ -909,7 +909,7 @@ public class ObveRia : MonoBehaviour
 		Vector3 	hit = Vector3.zero;
 		Camera 		cam;
 		// The server sends y from the top; this flips it to Unity's bottom-up screen y.
-		Vector2 	screenpos= new Vector2((float)xs,(float)(Screen.height-ys));
+		Vector2 	screenpos= new Vector2(xs,Screen.height-ys);
 		
 		GameObject objNode = GetTopHitNode(screenpos,out hit,out cam);
 		string 	ret = string.Empty;	
@@ -950,8 +950,7 @@ public class ObveRia : MonoBehaviour
 	}
 	string _mGetGameObjectString(GameObject node)
 	{
-		string ret = "{tag=" + node.tag + ",name=" + node.name + "}";
-		return ret;
+		return "{tag=" + node.tag + ",name=" + node.name + "}";
 	}
 	/// <summary>
 	/// Returns the object's zero-based rank among objects with the same name and tag, counted from
@@ -1191,8 +1190,7 @@ public class ObveRia : MonoBehaviour
 	//there is no index param for guielement
 	string _getOneGUIElementString(GUIElement node)
 	{
-		string ret = "{Level=" + Application.loadedLevelName +",tag=" + node.tag + ",name=" + node.name +"}";
-		return ret;	
+		return "{Level=" + Application.loadedLevelName +",tag=" + node.tag + ",name=" + node.name +"}";
 	}
 	int _MessageDisplayUIDetails(byte[] buff, short msgid, string sNodePath)
 	{
@@ -1208,7 +1206,7 @@ public class ObveRia : MonoBehaviour
 			int i=0;
 			foreach (UnityEngine.Object objgo in Allobj )
 			{
-				if (objgo != (UnityEngine.Object)this)
+				if (objgo != this)
 				{
 					ret += _mGetGameObjectString((GameObject)objgo);
 					i++;
@@ -1343,9 +1341,9 @@ public class ObveRia : MonoBehaviour
 				{
 					screenPos = ncamera.WorldToScreenPoint(node.collider.bounds.center);
 				}
-				xs = (short)Math.Round((double)screenPos.x, MidpointRounding.AwayFromZero);
+				xs = (short)Math.Round(screenPos.x, MidpointRounding.AwayFromZero);
 				// Converted back to top-origin y for the server.
-				ys = (short)Math.Round((double)(Screen.height - screenPos.y), MidpointRounding.AwayFromZero);
+				ys = (short)Math.Round(Screen.height - screenPos.y, MidpointRounding.AwayFromZero);
 				pressflag = 1;
 				releaseflag = 1;
 				foundflag = 1;

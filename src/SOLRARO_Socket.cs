@@ -203,7 +203,7 @@ public class SOLRARO_Socket
             if (!Receive(chunk, count))
                 return null;
             if (received + count > bytes.Length)
-                Array.Resize(ref bytes, (int)Math.Min((long)nLen, Math.Max((long)bytes.Length * 2, (long)(received + count))));
+                Array.Resize(ref bytes, (int)Math.Min(nLen, Math.Max((long)bytes.Length * 2, received + count)));
             Array.Copy(chunk, 0, bytes, received, count);
             received += count;
         }
@@ -243,7 +243,7 @@ public class SOLRARO_Socket
         {
             lock (mutex)
             {
-                msg = (byte[])msgList[0];
+                msg = msgList[0];
                 msgList.RemoveAt(0);
             }
         }

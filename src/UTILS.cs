@@ -49,7 +49,7 @@ public static class UTILS
     //设置buf byte数据
     public static int SetByte(byte[] buf, int index, byte bValue)
     {
-        buf[index] = (byte)bValue;
+        buf[index] = bValue;
         return index + 1;
     }
 
