@@ -412,7 +412,7 @@ public class ObveRia : MonoBehaviour
 	void _mWatchOneNode(short msgid, string sNodePath)
 	{
 		Dictionary<string, long> taglist;
-		string nodecon;
+		string level;
 		string nodetag;
 		string sRetValue;
 		byte[] 	buff = mCachedBuffer;
@@ -421,12 +421,12 @@ public class ObveRia : MonoBehaviour
 		UTILS.Log(string.Format("WatchNode( string path = {0} )" , sNodePath) );
 		
 		string[] arrList =_mParseNodePath(sNodePath);
-		nodecon = arrList[0];nodetag = arrList[1];
+		level = arrList[0];nodetag = arrList[1];
 		string nodename = arrList[2];
 		string nodeidx = _mGetNodeParam(sNodePath, "index");
 		
 		//path is null, clear listothers request
-		if(nodecon.Trim()==string.Empty)
+		if(level.Trim()==string.Empty)
 		{
 			UTILS.Log(string.Format("Can not use a empty as path ! data: '{0}'",sNodePath ));
 			sRetValue = "[Failed!WatchNode::Empty Not Accepted.]";
@@ -434,14 +434,14 @@ public class ObveRia : MonoBehaviour
 		else
 		{
 			//get the list of the owner
-			if (mWatchList.ContainsKey(nodecon) )
+			if (mWatchList.ContainsKey(level) )
 			{
-				taglist = mWatchList[nodecon];
+				taglist = mWatchList[level];
 			}
 			else
 			{
 				taglist = new Dictionary<string, long>();
-				mWatchList[nodecon] = taglist;
+				mWatchList[level] = taglist;
 			}
 			//duplicated path to the same owner is not accept
 			string sNodeDataPart = nodename + "#" + nodetag + "#" + nodeidx;
@@ -468,7 +468,7 @@ public class ObveRia : MonoBehaviour
 	void _mUnwatchOneNode( short msgid, string sNodePath)
 	{
 		Dictionary<string, long> taglist;
-		string nodecon;
+		string level;
 		string nodetag;
 		string sRetValue;
 		byte[] 	buff = mCachedBuffer;
@@ -476,18 +476,18 @@ public class ObveRia : MonoBehaviour
 		UTILS.Log(string.Format("UnwatchNode( string path = {0} )" , sNodePath) );
 		
 		string[] arrList =_mParseNodePath(sNodePath);
-		nodecon = arrList[0];nodetag = arrList[1];
+		level = arrList[0];nodetag = arrList[1];
 		string nodename = arrList[2];
 		string nodeidx = _mGetNodeParam(sNodePath, "index");
 		
-		if(nodecon.Trim()==string.Empty)
+		if(level.Trim()==string.Empty)
 		{
 			UTILS.Log(string.Format("Can not use a empty as path ! data: '{0}'",sNodePath ));
 			sRetValue = "[Failed!UnwatchNode::Empty Not Accepted.]";
 		}
-		else if (mWatchList.ContainsKey(nodecon) )
+		else if (mWatchList.ContainsKey(level) )
 		{
-			taglist = mWatchList[nodecon];
+			taglist = mWatchList[level];
 			string sNodeDataPart = nodename + "#" + nodetag + "#" + nodeidx;
 			if (taglist.ContainsKey(sNodeDataPart) )
 			{
@@ -503,7 +503,7 @@ public class ObveRia : MonoBehaviour
 		}
 		else
 		{
-			UTILS.Log(string.Format("Request to remove path from not exist level:{0}", nodecon));
+			UTILS.Log(string.Format("Request to remove path from not exist level:{0}", level));
 			sRetValue = "[Failed!UnwatchNode::Level not exist,can not remove!]";
 		}
 		int length = _MessageWatchReturn(buff, MsgUnwatchNodeReturn, msgid, successflag, sRetValue);

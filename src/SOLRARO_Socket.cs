@@ -88,12 +88,12 @@ public class SOLRARO_Socket
                     break;
                 }
                 //receive first byte
-                bool b1 = Receive(buf, 1);
-                if (b1 && buf[0] == 0x08)
+                bool bRecv = Receive(buf, 1);
+                if (bRecv && buf[0] == 0x08)
                 {
                     //receive second byte
-                    b1 = Receive(buf, 1);
-                    if (!b1)
+                    bRecv = Receive(buf, 1);
+                    if (!bRecv)
                         break;
                     if (buf[0] != 0x26)
                     {
@@ -102,9 +102,9 @@ public class SOLRARO_Socket
                     else
                     {
                         //receive data len
-                        b1 = Receive(buf, 4);
+                        bRecv = Receive(buf, 4);
                         int iRecv = BitConverter.ToInt32(buf, 0);
-                        if (b1)
+                        if (bRecv)
                         {
                             // 长度转换成小端
                             iRecv = IPAddress.NetworkToHostOrder(iRecv);
@@ -115,9 +115,9 @@ public class SOLRARO_Socket
                                 break;
                             }
                             Byte[] bytes = ReceiveBody(iRecv);
-                            b1 = bytes != null;
+                            bRecv = bytes != null;
 
-                            if (b1)
+                            if (bRecv)
                             {
                                 // 解密
                                 for (int i = 0; i < iRecv; i++)
@@ -135,7 +135,7 @@ public class SOLRARO_Socket
                         }
                     }
                 }
-                else if (b1)
+                else if (bRecv)
                 {
                     UTILS.Log("收到的标志不对：" + buf[0]);
                 }
